@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Torritix.Obviria.Configuration;
+using Xunit;
+
+// Every test points OBVIRIA_DATA at a folder of its own, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Torritix.Obviria.UpdateScheduler.Tests
+{
+    /// <summary>
+    /// A fresh data folder for one test, removed afterwards.
+    /// </summary>
+    public class DataFolder : IDisposable
+    {
+        public readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "obviria-" + Guid.NewGuid().ToString("N"));
+
+        public DataFolder()
+        {
+            Directory.CreateDirectory(Path);
+            Environment.SetEnvironmentVariable("OBVIRIA_DATA", Path);
+        }
+
+        /// <summary>
+        /// Stores a value as a user or the service would, under the settings type and property name.
+        /// </summary>
+        public static void Set<T>(Type settings, string name, T value)
+        {
+            ConfigManager.GetHandler(settings).Set<T>(value, name);
+        }
+
+        public void Registry(params (string Path, object Value)[] values)
+        {
+            File.WriteAllText(DataFile("registry.json"), new JObject(values.Select(v => new JProperty(v.Path, v.Value))).ToString());
+        }
+
+        public string DataFile(string name) => System.IO.Path.Combine(Path, name);
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("OBVIRIA_DATA", null);
+            Directory.Delete(Path, true);
+        }
+    }
+}
