@@ -218,6 +218,12 @@ namespace Torritix.Obviria.UpdateScheduler
 
         [EnumMember(Value = "DeferAutoUpdate")]
         DeferAutoUpdate = 2,
+
+        [EnumMember(Value = "Scan")]
+        Scan = 3,
+
+        [EnumMember(Value = "Apply")]
+        Apply = 4,
     }
 
     [Serializable]

@@ -36,11 +36,31 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
             File.WriteAllText(DataFile("registry.json"), new JObject(values.Select(v => new JProperty(v.Path, v.Value))).ToString());
         }
 
+        /// <summary>
+        /// Fills the folder with the README's example machine: settings, registry, catalog and inventory.
+        /// </summary>
+        public void CopyExample()
+        {
+            string example = System.IO.Path.Combine(AppContext.BaseDirectory, "../../../../stubs/example");
+            foreach (string file in Directory.GetFiles(example, "*", SearchOption.AllDirectories))
+            {
+                string target = DataFile(System.IO.Path.GetRelativePath(example, file));
+                Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
+                System.IO.File.Copy(file, target);
+            }
+        }
+
+        public string Installed(string component) => (string)JObject.Parse(System.IO.File.ReadAllText(DataFile("inventory.json")))[component];
+
+        public string Notifications() => System.IO.File.Exists(DataFile("notifications.jsonl")) ? System.IO.File.ReadAllText(DataFile("notifications.jsonl")) : "";
+
         public string DataFile(string name) => System.IO.Path.Combine(Path, name);
 
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("OBVIRIA_DATA", null);
+            Environment.SetEnvironmentVariable("OBVIRIA_METERED", null);
+            Environment.SetEnvironmentVariable("OBVIRIA_USER_BUSY", null);
             Directory.Delete(Path, true);
         }
     }

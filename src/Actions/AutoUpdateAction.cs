@@ -2,7 +2,6 @@ using Torritix.Obviria.Configuration;
 using Torritix.Obviria.FrameworkCore;
 using Torritix.Obviria.FrameworkCore.Net;
 using Torritix.Obviria.FrameworkCore.Serialization;
-using Torritix.Obviria.InterruptOperations;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Scheduler;
 using Torritix.Obviria.ServiceShell.Configuration;

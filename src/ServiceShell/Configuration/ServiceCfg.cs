@@ -1,5 +1,6 @@
 using Torritix.Obviria.Configuration;
 using Torritix.Obviria.FrameworkCore;
+using Torritix.Obviria.UpdateClient;
 using System;
 using System.IO;
 
@@ -24,6 +25,15 @@ namespace Torritix.Obviria.ServiceShell.Configuration
             public static ConfigValue<DateTime> OOBECompleteTimestamp
             {
                 get { return _ConfigHandler.Get(DateTime.MinValue); }
+            }
+
+            /// <summary>
+            ///     The update service's state.
+            /// </summary>
+            public static ConfigValue<ServiceStateMonitor.ServiceStates> CurrentUpdateState
+            {
+                get { return _ConfigHandler.Get(ServiceStateMonitor.ServiceStates.Idle); }
+                set { _ConfigHandler.Set(value); }
             }
 
             /// <summary>

@@ -1,0 +1,10 @@
+namespace Torritix.Obviria.Update
+{
+    public enum DownloadResultCode
+    {
+        Success,
+        Failed,
+        DownloadedByAnotherClient,
+        RestrictedDownloadFrequency
+    }
+}

@@ -1,0 +1,11 @@
+namespace Torritix.Obviria.Update
+{
+    public enum ExtensibleApplyResultCode
+    {
+        Installed,
+        InstalledPendingReboot,
+        InterruptedByUserActivity,
+        ApplyPendingReboot,
+        RestrictedApplyFrequency
+    }
+}
