@@ -224,6 +224,9 @@ namespace Torritix.Obviria.UpdateScheduler
 
         [EnumMember(Value = "Apply")]
         Apply = 4,
+
+        [EnumMember(Value = "NetworkDisconnected")]
+        NetworkDisconnected = 5,
     }
 
     [Serializable]

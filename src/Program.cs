@@ -31,6 +31,7 @@ namespace Torritix.Obviria.UpdateScheduler
             using (IScheduledAction action = operation switch
             {
                 InterruptedOperationsTypes.AutoUpdate => new AutoUpdateAction(applicationInfo),
+                InterruptedOperationsTypes.DeferAutoUpdate => new DeferAutoUpdateAction(applicationInfo),
                 _ => throw new ArgumentException($"{operation} is not a scheduled update operation.")
             })
             {

@@ -21,6 +21,7 @@ namespace Torritix.Obviria.FrameworkCore.Net
     public enum CostType
     {
         Unrestricted,
-        MeteredConnection
+        MeteredConnection,
+        Metered = MeteredConnection
     }
 }

@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using Torritix.Obviria.FrameworkCore;
 using Torritix.Obviria.Scheduler;
 using Torritix.Obviria.ServiceShell.Configuration;
@@ -138,21 +136,9 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
         [Fact]
         public void StopDuringADownloadCancelsTheRun()
         {
-            string package = DataFile("catalog/audio-driver-6.0.1.pkg");
-            File.Delete(package);
-            Process.Start("mkfifo", package).WaitForExit();
             using (var action = new AutoUpdateAction(new ApplicationInfo(Commercial)))
             {
-                var run = Task.Run(() => (AutoUpdateActionResult)action.Start());
-                // Opening the pipe waits until the download opens it for reading.
-                var writer = Task.Run(() => new FileStream(package, FileMode.Open, FileAccess.Write));
-                Assert.True(writer.Wait(TimeSpan.FromSeconds(30)));
-
-                Assert.Equal(AutoUpdateActionResultCode.ActionInProgress, ((AutoUpdateActionResult)action.Start()).Code);
-                action.Stop();
-                writer.Result.Dispose();
-
-                Assert.Equal(AutoUpdateActionResultCode.ActionCancelled, run.Result.Code);
+                Assert.Equal(AutoUpdateActionResultCode.ActionCancelled, StopDuringDownload(action).Code);
             }
         }
     }

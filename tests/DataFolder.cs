@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Torritix.Obviria.Configuration;
 using Xunit;
@@ -53,6 +55,26 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
         public string Installed(string component) => (string)JObject.Parse(System.IO.File.ReadAllText(DataFile("inventory.json")))[component];
 
         public string Notifications() => System.IO.File.Exists(DataFile("notifications.jsonl")) ? System.IO.File.ReadAllText(DataFile("notifications.jsonl")) : "";
+
+        /// <summary>
+        /// Starts the action with a package file that is a pipe, so its download waits for this
+        /// side; checks that a second Start is refused meanwhile, then stops the action.
+        /// </summary>
+        internal AutoUpdateActionResult StopDuringDownload(IScheduledAction action)
+        {
+            string package = DataFile("catalog/audio-driver-6.0.1.pkg");
+            System.IO.File.Delete(package);
+            Process.Start("mkfifo", package).WaitForExit();
+            var run = Task.Run(() => (AutoUpdateActionResult)action.Start());
+            // Opening the pipe waits until the download opens it for reading.
+            var writer = Task.Run(() => new FileStream(package, FileMode.Open, FileAccess.Write));
+            Assert.True(writer.Wait(TimeSpan.FromSeconds(30)));
+
+            Assert.Equal(AutoUpdateActionResultCode.ActionInProgress, ((AutoUpdateActionResult)action.Start()).Code);
+            action.Stop();
+            writer.Result.Dispose();
+            return run.Result;
+        }
 
         public string DataFile(string name) => System.IO.Path.Combine(Path, name);
 

@@ -6,7 +6,6 @@ using Torritix.Obviria.Configuration;
 using Torritix.Obviria.FrameworkCore;
 using Torritix.Obviria.FrameworkCore.Net;
 using Torritix.Obviria.FrameworkCore.Serialization;
-using Torritix.Obviria.InterruptOperations;
 using Torritix.Obviria.Logger;
 using Torritix.Obviria.Scheduler;
 using Torritix.Obviria.ServiceShell.Configuration;
@@ -239,7 +238,7 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                             _Logger.Debug("Network might have been disconnected");
 
                             // no need to keep network disconnected operation, since we're going to check for updates later.
-                            operations.RemoveInterruptedOperation(InterruptedOperationsTypes.NetworkDisconnected, SuspendedRequestType.None);
+                            operations.RemoveInterruptedOperation(InterruptedOperationsTypes.NetworkDisconnected);
 
                             autoScanResult.Code = AutoUpdateActionResultCode.ActionFailed;
                         }

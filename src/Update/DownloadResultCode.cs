@@ -5,6 +5,8 @@ namespace Torritix.Obviria.Update
         Success,
         Failed,
         DownloadedByAnotherClient,
-        RestrictedDownloadFrequency
+        RestrictedDownloadFrequency,
+        NoNetwork,
+        ServiceBusy
     }
 }

@@ -6,6 +6,8 @@ namespace Torritix.Obviria.Update
         InstalledPendingReboot,
         InterruptedByUserActivity,
         ApplyPendingReboot,
-        RestrictedApplyFrequency
+        RestrictedApplyFrequency,
+        RebootPendingBlocking,
+        SystemBusy
     }
 }

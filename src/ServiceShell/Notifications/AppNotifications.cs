@@ -14,7 +14,8 @@ namespace Torritix.Obviria.ServiceShell.Notifications
     {
         public enum NotificationResult
         {
-            Success
+            Success,
+            Sent = Success
         }
 
         private static readonly object _QueueLock = new object();

@@ -1,7 +1,7 @@
 namespace Torritix.Obviria.ServiceShell.Notifications
 {
     /// <summary>
-    ///     What a notification tells the user; Null sends none.
+    ///     What a notification tells the user; Null (or Noop) sends none.
     /// </summary>
     public enum NotificationType
     {
@@ -10,6 +10,12 @@ namespace Torritix.Obviria.ServiceShell.Notifications
         UpdateAvailable,
         InstallationPending,
         UpdateComplete,
-        SupportAgentDeployment
+        SupportAgentDeployment,
+        UpdatesAvailableNoninstalled,
+        UpdatesAvailableDownloadOnly,
+        UpdatesInstallationStarted,
+        UpdatesDownloadedNoninstalled,
+        UpdatesInstallationSucceeded,
+        Noop = Null
     }
 }

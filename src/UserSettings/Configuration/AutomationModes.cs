@@ -7,6 +7,8 @@ namespace Torritix.Obviria.UserSettings.Configuration
     {
         NotifyAndScan,
         NotifyAndScanAndDownload,
-        ScanAndDownloadAndApply
+        ScanAndDownloadAndApply,
+        DownloadAndNotify = NotifyAndScanAndDownload,
+        DownloadAndInstall = ScanAndDownloadAndApply
     }
 }
