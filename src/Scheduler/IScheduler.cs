@@ -26,7 +26,6 @@ namespace Torritix.Obviria.Scheduler
 
     public enum RecurrenceType
     {
-        OneTime,
-        Recurring
+        OneTime
     }
 }
