@@ -73,7 +73,7 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
         [Fact]
         public void OtherBrandsKeepCriticalOrRecommendedWhateverIsSelected()
         {
-            Registry((Family, "Inspiron"));
+            Registry((Family, "Brelmont"));
             Set(typeof(Level), "IsCriticalUpdatesSelected", false);
             Set(typeof(Level), "IsRecommendedUpdatesSelected", false);
             Set(typeof(Level), "IsSecurityUpdatesSelected", true);
