@@ -73,16 +73,17 @@ namespace Torritix.Obviria.UpdateScheduler
         /// </summary>
         public bool AddInterruptedOperation(InterruptedOperationsTypes interruptedOperation, InterruptionTypes interruptionType)
         {
-            if (CheckIfOperationIsInterrupted(interruptedOperation))
-            {
-                UpdateInterruptionType(interruptedOperation, interruptionType);
-                return false;
-            }
-
             try
             {
                 lock (_interruptedOperationLock)
                 {
+                    // Checked under the lock, so no other thread adds or removes the operation in between.
+                    if (CheckIfOperationIsInterrupted(interruptedOperation))
+                    {
+                        UpdateInterruptionType(interruptedOperation, interruptionType);
+                        return false;
+                    }
+
                     List<InterruptedOperationsInfo> list = InterruptedOperationsList;
                     list.Add(new InterruptedOperationsInfo() { Operation = interruptedOperation, Type = interruptionType });
                     ServiceCfg.UpdateScheduler.InterruptedOperations = JsonConvert.SerializeObject(list);
