@@ -110,8 +110,16 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
 
             Assert.Equal(AutoUpdateActionResultCode.Unknown, Run(Commercial).Code);
             Assert.Equal(AutoUpdateActionResultCode.Complete, Run(Consumer).Code);
+            // With nothing left to push, the other updates wait for the schedule.
+            Assert.Equal(0, Run(Consumer).Count);
 
             Assert.Equal("1.12.0", Installed("System BIOS"));
+            Assert.Equal("6.0.0", Installed("Audio Driver"));
+
+            Set(typeof(Settings.Schedule), "ScheduleMode", ScheduleModeOption.AllUpdates);
+            Set(typeof(Settings.Schedule), "AutomationMode", AutomationModes.NotifyAndScan);
+            Run(Consumer);
+            Assert.Contains("\"UpdateAvailable\"", Notifications());
             Assert.Equal("6.0.0", Installed("Audio Driver"));
         }
 

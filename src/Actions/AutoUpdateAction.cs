@@ -389,10 +389,12 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                 autoScanResult.OperationResult = extendedOperationResult;
                 autoScanResult.Count = extendedOperationResult.PdkUpdates.Count;
                 // With auto push, only packages that support the best-known configuration are
-                // kept; when there are none, the branches below use the full list.
+                // kept. When there are none, a scheduled run goes on without auto push over the
+                // full list, and a run for auto push alone keeps the empty list.
                 var bkcUpdates = extendedOperationResult.PdkUpdates.Where(item => item.IsBkcSupportedPackage()).ToList();               
+                _IsAutoPush = _IsAutoPush && (bkcUpdates.Count > 0 || !CanRunAutomatedUpdateScan());
 
-                if (_IsAutoPush && bkcUpdates.Count > 0)
+                if (_IsAutoPush)
                 {
                     _Logger.Info($"System is configured for auto push for {bkcUpdates.Count} update(s).");
 
