@@ -99,6 +99,7 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
             Assert.Equal(InterruptedOperationsTypes.AutoUpdate, operations.GetFirstInterruptedOperation().Operation);
             Assert.False(operations.CheckIfOperationIsInterrupted(InterruptedOperationsTypes.Scan));
             Assert.False(operations.CheckIfOperationIsInterrupted(InterruptedOperationsTypes.Apply));
+            Assert.Equal(AutoUpdateActionResultCode.ActionFailed, StartAgainAfterAFailedEnd(new AutoUpdateAction(new ApplicationInfo(Commercial))).Code);
         }
 
         [Fact]

@@ -76,6 +76,22 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
             return run.Result;
         }
 
+        /// <summary>
+        /// Starts the action with unreadable settings, so even the end of its run throws, then
+        /// starts it again with the settings back.
+        /// </summary>
+        internal AutoUpdateActionResult StartAgainAfterAFailedEnd(IScheduledAction action)
+        {
+            string settings = System.IO.File.ReadAllText(DataFile("settings.json"));
+            System.IO.File.WriteAllText(DataFile("settings.json"), "not settings");
+            Assert.ThrowsAny<Exception>(() => action.Start());
+            System.IO.File.WriteAllText(DataFile("settings.json"), settings);
+            using (action)
+            {
+                return (AutoUpdateActionResult)action.Start();
+            }
+        }
+
         public string DataFile(string name) => System.IO.Path.Combine(Path, name);
 
         public void Dispose()

@@ -110,6 +110,7 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
             File.Delete(DataFile("catalog/catalog.json"));
             Assert.Equal(AutoUpdateActionResultCode.ActionFailed, Run(Commercial).Code);
             Assert.False(operations.CheckForAnyInterruptedOperation());
+            Assert.Equal(AutoUpdateActionResultCode.ActionFailed, StartAgainAfterAFailedEnd(new DeferAutoUpdateAction(new ApplicationInfo(Commercial))).Code);
         }
 
         [Fact]

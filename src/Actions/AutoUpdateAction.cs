@@ -44,10 +44,15 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
         /// </summary>
         private CancellationTokenSource _Cancellation = new CancellationTokenSource();
         /// <summary>
-        /// 1 while Start is running, 0 otherwise; only changed through Interlocked so that
-        /// concurrent Start and Stop calls agree.
+        /// 1 from Start until its run ends, 0 otherwise; only Start changes it, through Interlocked,
+        /// so that concurrent Start calls agree.
         /// </summary>
         private int _InProgress;
+
+        /// <summary>
+        /// Held by Stop and by the end of a run, so Stop cancels the token of the run in progress.
+        /// </summary>
+        private readonly object _CancelSync = new object();
 
         private bool _IsAutoPush;
         /// <summary>
@@ -145,9 +150,6 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                     {
                         _Logger.ActivityNormal(_ApplicationInfo.Name, "Auto update starts.");
                         _Logger.Debug($"Auto update starts. Initiated by {_ApplicationInfo.Name}");
-                        // Must run before any client call, otherwise a token cancelled by an
-                        // earlier Stop would cancel this run at once.
-                        ResetCancelToken(ref _Cancellation);
 
                         // Start event monitor.
                         stateMonitor.StartEventMonitor();
@@ -266,6 +268,14 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                     }
                     finally
                     {
+                        // The run ends here: a token cancelled by Stop is replaced and the next
+                        // Start may go ahead, even if a step below throws.
+                        lock (_CancelSync)
+                        {
+                            ResetCancelToken(ref _Cancellation);
+                            Interlocked.Exchange(ref _InProgress, 0);
+                        }
+
                         // This captures the state after the run. A reboot-needed or self-update
                         // state is written back after SetScheduledAction(false) so that call
                         // cannot overwrite it.
@@ -287,10 +297,6 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                         SendNotificationIfNeeded(autoScanResult);
                     }
                 }
-
-                // Not reached if an exception escapes the finally block. Stop may already have set
-                // it back to 0.
-                Interlocked.Exchange(ref _InProgress, 0);
             }
 
             _Logger.ActivityNormal(_ApplicationInfo.Name, "Auto update completes.");
@@ -299,9 +305,12 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
 
         public void Stop()
         {
-            // Clears the in-progress flag itself, so a Start call made right after Stop can begin
-            // while the cancelled run is still unwinding.
-            if (Interlocked.CompareExchange(ref _InProgress, 0, 1) == 1) _Cancellation.Cancel();
+            // Only the run clears the in-progress flag, as it ends, so a Start made before then is
+            // refused.
+            lock (_CancelSync)
+            {
+                if (_InProgress == 1) _Cancellation.Cancel();
+            }
         }
 
         public bool InProgress => _InProgress == 1;

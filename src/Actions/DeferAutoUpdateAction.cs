@@ -38,6 +38,11 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
         /// </summary>
         private int _InProgress;
 
+        /// <summary>
+        /// Held by Stop and by the end of a run, so Stop cancels the token of the run in progress
+        /// </summary>
+        private readonly object _CancelSync = new object();
+
         private bool _IsMeteredConnection
         {
             get
@@ -143,10 +148,6 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                         _Logger.ActivityNormal(_ApplicationInfo.Name, "Deferred Auto update starts.", null, "Start");
                         _Logger.Debug("Deferred Auto update starts. Initiated by " + _ApplicationInfo.Name);
 
-                        // A source that was cancelled by an earlier Stop is replaced, or every
-                        // call taking its token would fail at once.
-                        ResetCancelToken(ref _Cancellation);
-
                         monitor.StartEventMonitor();
 
                         _ApplicationInfo.UpdateTelemetryConsent(Constants.Client.GetCommercialClientInfoName(), (bool)Settings.General.UserConsent);
@@ -251,6 +252,14 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                     }
                     finally
                     {
+                        // Reset the update state, and replace a token cancelled by Stop, before any
+                        // step below can throw
+                        lock (_CancelSync)
+                        {
+                            ResetCancelToken(ref _Cancellation);
+                            Interlocked.Exchange(ref _InProgress, 0);
+                        }
+
                         // Update action event delegate is removed from the RequestProcessor in the Agent, since the client issues this command remote,
                         // we have to notify the Agent for reseting the current service state if we were completed before Update agent has send the Agent
                         // Finished event.
@@ -277,9 +286,6 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                         SendNotificationIfNeeded(autoScanResult);
                     }
                 }
-
-                // Reset the update state
-                Interlocked.Exchange(ref _InProgress, 0);
             }
 
             _Logger.ActivityNormal(_ApplicationInfo.Name, "Deferred Auto update completes.", null, "Start");
@@ -293,12 +299,14 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
         /// </summary>
         public void Stop()
         {
-            // Stop clears the flag and cancels in one step; the running Start then sees
-            // cancellation through the token and later sets the flag to 0 again, which does no
-            // harm.
-            if (Interlocked.CompareExchange(ref _InProgress, 0, 1) == 1)
+            // Stop only cancels; the running Start sees cancellation through the token and sets
+            // the flag to 0 as it ends, so a Start made before then is refused.
+            lock (_CancelSync)
             {
-                _Cancellation.Cancel();
+                if (_InProgress == 1)
+                {
+                    _Cancellation.Cancel();
+                }
             }
         }
 
