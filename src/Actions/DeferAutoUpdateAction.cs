@@ -83,7 +83,7 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
         {
             // Telemetry consent is refreshed before every client is created, so a consent change
             // in settings reaches the next call.
-            _ApplicationInfo.UpdateTelemetryConsent(Constants.Client.GetCommercialClientInfoName(), (bool)Settings.General.UserConsent);
+            _ApplicationInfo.UpdateTelemetryConsent(Constants.Client.GetCommercialClientInfoName(), Settings.General.UserConsent);
             return new UpdateClient.UpdateClient(_ApplicationInfo);
         }
 
@@ -150,7 +150,7 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
 
                         monitor.StartEventMonitor();
 
-                        _ApplicationInfo.UpdateTelemetryConsent(Constants.Client.GetCommercialClientInfoName(), (bool)Settings.General.UserConsent);
+                        _ApplicationInfo.UpdateTelemetryConsent(Constants.Client.GetCommercialClientInfoName(), Settings.General.UserConsent);
 
                         // Automatic Update is always initiated by a scheduled action
                         using (var client = new UpdateClient.UpdateClient(_ApplicationInfo))
@@ -195,7 +195,7 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                         // CancellationToken will throw an exception if the components done, or
                         // Agent has removed the operations from interrupted operation manager
 
-                        //a1) Flatten aggregate exceptions and evaluate the inner exception.
+                        // Flatten aggregate exceptions and evaluate the inner exception.
                         AggregateException flatten = ex as AggregateException;
                         // Async calls waited on with Result throw AggregateException; it is
                         // flattened so nested aggregates show the real cause as InnerException.
@@ -206,34 +206,34 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
 
                         if (ex is UnexpectedCommunicationException || (flatten != null && flatten.InnerException is UnexpectedCommunicationException))
                         {
-                            //a1) Skip the auto-update when communication with Agent is interrupted
+                            // Skip the auto-update when communication with Agent is interrupted
                             autoScanResult.Code = AutoUpdateActionResultCode.ActionCancelled;
                             _Logger.Debug("Deferred Auto update is interrupted due to unexpected communication exception.", ex);
                         }
                         else if (ex is OperationCanceledException || (flatten != null && flatten.InnerException is OperationCanceledException))
                         {
-                            //a1) Skip the auto-update
+                            // Skip the auto-update
                             autoScanResult.Code = AutoUpdateActionResultCode.ActionCancelled;
                             _Logger.Debug("Deferred Auto update is interrupted due to cancellation.", ex);
                         }
                         else if (flatten != null && flatten.InnerException is ServiceBusyException)
                         {
-                            //a3) Skip the auto-update when the service is busy
+                            // Skip the auto-update when the service is busy
                             autoScanResult.Code = AutoUpdateActionResultCode.ServiceBusy;
                         }
                         else if (flatten != null && flatten.InnerException is RebootPendingException)
                         {
-                            //a3) Skip the auto-update when there's a pending reboot
+                            // Skip the auto-update when there's a pending reboot
                             _Logger.Debug("Skipping deferred Auto update since previous update needs a system reboot");
                         }
                         else if (flatten != null && (flatten.InnerException is ServiceBlockedException))
                         {
-                            //a3) Skip the auto-update when the service is blocked
+                            // Skip the auto-update when the service is blocked
                             _Logger.Debug("Skipping deferred Auto update since service is blocked to apply pending update package");
                         }
                         else if (flatten != null && RemoteDownloadException.IsRemoteDownloadException(flatten.InnerException, out _))
                         {
-                            //a4) network is disconnected, no internet access
+                            // network is disconnected, no internet access
                             InterruptedOperations operations = new InterruptedOperations();
 
                             _Logger.Debug("Network might have been disconnected");
@@ -245,7 +245,7 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                         }
                         else
                         {
-                            //a5) Other normal failure case
+                            // Other normal failure case
                             autoScanResult.Code = AutoUpdateActionResultCode.ActionFailed;
                             _Logger.Debug(ex);
                         }
@@ -346,7 +346,7 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                         var applyResult = ApplyForUpdates(mandatoryUpdates.PdkUpdates);
                         if (applyResult.IsRebootRequired)
                         {
-                           _Logger.ActivityNormal(_ApplicationInfo.Name, $"Prescribed update applied, and the system will reboot after {60} minutes.", null, "ApplyMandatoryUpdatesIfNeeded");
+                           _Logger.ActivityNormal(_ApplicationInfo.Name, "Prescribed update applied, and the system will reboot after 60 minutes.", null, "ApplyMandatoryUpdatesIfNeeded");
                         }
                     }
                 }
@@ -461,7 +461,7 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                 // The stored timestamps form a queue of deferral times: each run while entries
                 // remain takes the head, reschedules to it and skips installing, so three stored
                 // times mean three more deferrals before the install branch runs.
-                List<DateTime> deferralTimes = (string)ServiceCfg.UpdateScheduler.DeferralNotificationsTimestamp != String.Empty ? Json.Deserialize<List<DateTime>>((string)ServiceCfg.UpdateScheduler.DeferralNotificationsTimestamp) : new List<DateTime>();
+                List<DateTime> deferralTimes = ServiceCfg.UpdateScheduler.DeferralNotificationsTimestamp != String.Empty ? Json.Deserialize<List<DateTime>>(ServiceCfg.UpdateScheduler.DeferralNotificationsTimestamp) : new List<DateTime>();
                 Helper.CleanStaleEntries(deferralTimes);
                 if (deferralTimes == null)
                 {
@@ -497,7 +497,7 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
 
                     // All three deferral settings are cleared once an install is attempted,
                     // whatever its result, so a later run starts with no deferral queue.
-                    ServiceCfg.UpdateScheduler.MaximumDeferralInstallTime = (ConfigValue<string>)String.Empty;
+                    ServiceCfg.UpdateScheduler.MaximumDeferralInstallTime = String.Empty;
                     ServiceCfg.UpdateScheduler.DeferralInstallInterval = String.Empty;
                     ServiceCfg.UpdateScheduler.DeferralNotificationsTimestamp = String.Empty;
 
@@ -537,9 +537,9 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
         /// <param name="timeout">Time out value</param>
         private void UpdateOneTimeSchedule(int eventID, DateTime timeout)
         {
-            string sequenceFileLocation = (string)ServiceCfg.UpdateScheduler.ServiceSchedulerStorageFullPath;
-            IScheduler scheduler = Scheduler.Scheduler.CreateScheduler(sequenceFileLocation);
-            _Logger.Info("Update scheduler is using location " + sequenceFileLocation);
+            string schedulerStorageFullPath = ServiceCfg.UpdateScheduler.ServiceSchedulerStorageFullPath;
+            IScheduler scheduler = Scheduler.Scheduler.CreateScheduler(schedulerStorageFullPath);
+            _Logger.Info("Update scheduler is using location " + schedulerStorageFullPath);
 
             // Only events registered under this application's name are searched, by event id.
             IScheduledEvent scheduledEvent = scheduler.GetEvents(_ApplicationInfo.Name).FirstOrDefault(evt => evt.EventID == eventID);
@@ -570,12 +570,12 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
 
             using (var client = GetClient())
             {
-                var ret = client.ApplyUpdatesAsync(downloadedList, this._Cancellation.Token, false, progress, UserSettingsBuilder.UserCustomizedProxy,
+                var extendedApplyResult = client.ApplyUpdatesAsync(downloadedList, _Cancellation.Token, false, progress, UserSettingsBuilder.UserCustomizedProxy,
                     responseUri, extendedParameters).Result;
 
                 // Results other than installed or interrupted by user activity are dropped, so a
                 // Count of zero means nothing was installed and nothing was interrupted.
-                ret.UpdateComponentList(ret.UpdateComponentApplyResultList.Where(result => {
+                extendedApplyResult.UpdateComponentList(extendedApplyResult.UpdateComponentApplyResultList.Where(result => {
 
                     var resultCode = new ApplyResultCodeUnit(result.Code);
 
@@ -583,7 +583,7 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
 
                 }).ToList());
 
-                return ret;
+                return extendedApplyResult;
             }
         }
 
