@@ -340,12 +340,12 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                 try
                 {
                     var mandatoryUpdateOperationResult = GetMandatoryUpdates();
-                    if (mandatoryUpdateOperationResult is ApplicableUpdatesData && ((ApplicableUpdatesData)mandatoryUpdateOperationResult).PdkUpdates.Count > 0 && !_IsMeteredConnection)
+                    if (mandatoryUpdateOperationResult is ApplicableUpdatesData mandatoryUpdates && mandatoryUpdates.PdkUpdates.Count > 0 && !_IsMeteredConnection)
                     {
-                        var applyResult = ApplyForUpdates(((ApplicableUpdatesData)mandatoryUpdateOperationResult).PdkUpdates);
+                        var applyResult = ApplyForUpdates(mandatoryUpdates.PdkUpdates);
                         if (applyResult.IsRebootRequired)
                         {
-                            _Logger.ActivityNormal(_ApplicationInfo.Name, $"Prescribed update applied, and the system will reboot after {60} minutes.");
+                            _Logger.ActivityNormal(_ApplicationInfo.Name, "Prescribed update applied, and the system will reboot after 60 minutes.");
                         }
                     }
                 }
@@ -377,7 +377,7 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
             {
                 // This reads the filter only to validate it; any failure becomes
                 // InvalidFilterException, which Start reports as ActionFailed.
-                var validateUser = UserSettingsBuilder.UserCustomizedFilter;
+                var userFilter = UserSettingsBuilder.UserCustomizedFilter;
             }
             catch (Exception)
             {
@@ -557,13 +557,9 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
         /// </summary>
         private void UpdateOneTimeSchedule(int eventID, DateTime timeout)
         {
-            IScheduler scheduler = null;
-            if (scheduler == null)
-            {
-                var schedulerStorageFullPath = ServiceCfg.UpdateScheduler.ServiceSchedulerStorageFullPath;
-                scheduler = Scheduler.Scheduler.CreateScheduler(schedulerStorageFullPath);
-                _Logger.Info($"Update scheduler is using location {schedulerStorageFullPath}");
-            }
+            var schedulerStorageFullPath = ServiceCfg.UpdateScheduler.ServiceSchedulerStorageFullPath;
+            IScheduler scheduler = Scheduler.Scheduler.CreateScheduler(schedulerStorageFullPath);
+            _Logger.Info($"Update scheduler is using location {schedulerStorageFullPath}");
 
             var scheduledEvent = scheduler.GetEvents(_ApplicationInfo.Name).FirstOrDefault(evt => evt.EventID == eventID);
             if (scheduledEvent == null)
