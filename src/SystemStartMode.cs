@@ -42,7 +42,7 @@ namespace Torritix.Obviria.UpdateScheduler
                 {
                     throw new ArgumentException("Cannot get OOBE state.");
                 }
-                return (OOBE_state != -1 && OOBE_state == 1) ? true : false;
+                return OOBE_state == 1;
             }
         }
 
