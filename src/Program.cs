@@ -15,7 +15,7 @@ namespace Torritix.Obviria.UpdateScheduler
         /// <summary>
         /// The one-time event that the actions reschedule for a deferred install.
         /// </summary>
-        private const int DEFER_AUTO_UPDATE_EVENT = 8;
+        internal const int DEFER_AUTO_UPDATE_EVENT = 8;
 
         internal static void Main(string[] args)
         {

@@ -129,7 +129,7 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
         {
             Set(typeof(Settings.Schedule), "InstallationDeferral", true);
             var scheduler = Scheduler.Scheduler.CreateScheduler(ServiceCfg.UpdateScheduler.ServiceSchedulerStorageFullPath);
-            scheduler.RegisterOneTimeEvent(Commercial, 8, DateTime.Now);
+            scheduler.RegisterOneTimeEvent(Commercial, Program.DEFER_AUTO_UPDATE_EVENT, DateTime.Now);
             Assert.Equal(AutoUpdateActionResultCode.Complete, Run(Commercial).Code);
             Assert.Equal(AutoUpdateActionResultCode.Complete, Run(Commercial).Code);
 

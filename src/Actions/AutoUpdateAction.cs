@@ -514,7 +514,7 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                 }
 
                 var timeout = storedTimeout[0];
-                UpdateOneTimeSchedule(8, timeout);
+                UpdateOneTimeSchedule(Program.DEFER_AUTO_UPDATE_EVENT, timeout);
                 storedTimeout.RemoveAt(0);
 
                 // storedTimeout is never null at this point, so the Default branch is not reached.

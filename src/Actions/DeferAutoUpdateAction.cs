@@ -478,7 +478,7 @@ namespace Torritix.Obviria.UpdateScheduler.Actions
                     // CleanStaleEntries are never used as a reschedule target.
                     DateTime dt = deferralTimes[0];
                     // DeferAutoUpdate event
-                    UpdateOneTimeSchedule(8, dt);
+                    UpdateOneTimeSchedule(Program.DEFER_AUTO_UPDATE_EVENT, dt);
                     SetNotificationType(autoScanResult);
                     // The head is removed only after rescheduling succeeds, so a throw from the
                     // scheduler leaves the stored queue unchanged for the next run.
