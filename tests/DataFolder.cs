@@ -48,13 +48,13 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
             {
                 string target = DataFile(System.IO.Path.GetRelativePath(example, file));
                 Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
-                System.IO.File.Copy(file, target);
+                File.Copy(file, target);
             }
         }
 
-        public string Installed(string component) => (string)JObject.Parse(System.IO.File.ReadAllText(DataFile("inventory.json")))[component];
+        public string Installed(string component) => (string)JObject.Parse(File.ReadAllText(DataFile("inventory.json")))[component];
 
-        public string Notifications() => System.IO.File.Exists(DataFile("notifications.jsonl")) ? System.IO.File.ReadAllText(DataFile("notifications.jsonl")) : "";
+        public string Notifications() => File.Exists(DataFile("notifications.jsonl")) ? File.ReadAllText(DataFile("notifications.jsonl")) : "";
 
         /// <summary>
         /// Starts the action with a package file that is a pipe, so its download waits for this
@@ -63,7 +63,7 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
         internal AutoUpdateActionResult StopDuringDownload(IScheduledAction action)
         {
             string package = DataFile("catalog/audio-driver-6.0.1.pkg");
-            System.IO.File.Delete(package);
+            File.Delete(package);
             Process.Start("mkfifo", package).WaitForExit();
             var run = Task.Run(() => (AutoUpdateActionResult)action.Start());
             // Opening the pipe waits until the download opens it for reading.
@@ -82,10 +82,10 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
         /// </summary>
         internal AutoUpdateActionResult StartAgainAfterAFailedEnd(IScheduledAction action)
         {
-            string settings = System.IO.File.ReadAllText(DataFile("settings.json"));
-            System.IO.File.WriteAllText(DataFile("settings.json"), "not settings");
+            string settings = File.ReadAllText(DataFile("settings.json"));
+            File.WriteAllText(DataFile("settings.json"), "not settings");
             Assert.ThrowsAny<Exception>(() => action.Start());
-            System.IO.File.WriteAllText(DataFile("settings.json"), settings);
+            File.WriteAllText(DataFile("settings.json"), settings);
             using (action)
             {
                 return (AutoUpdateActionResult)action.Start();

@@ -12,7 +12,7 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
             Assert.True(new InterruptedOperations().AddInterruptedOperation(InterruptedOperationsTypes.AutoUpdate, InterruptionTypes.ServiceNotReady));
 
             // Nothing is kept in memory: a new instance reads only what settings.json holds.
-            Assert.Contains("InterruptedOperations", System.IO.File.ReadAllText(DataFile("settings.json")));
+            Assert.Contains("InterruptedOperations", File.ReadAllText(DataFile("settings.json")));
             var next = new InterruptedOperations();
             Assert.True(next.CheckIfOperationIsInterrupted(InterruptedOperationsTypes.AutoUpdate));
             Assert.True(next.CheckForAnyInterruptedOperation());

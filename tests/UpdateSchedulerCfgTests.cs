@@ -1,3 +1,4 @@
+using System.IO;
 using Torritix.Obviria.Configuration;
 using Xunit;
 
@@ -15,7 +16,7 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
             UpdateSchedulerCfg.RemindMeLaterIntervalHours = UpdateSchedulerCfg.RemindMeLaterInterval.ThreeDays;
             UpdateSchedulerCfg.Boot.BootCounter = 2;
 
-            string stored = System.IO.File.ReadAllText(DataFile("settings.json"));
+            string stored = File.ReadAllText(DataFile("settings.json"));
             Assert.Contains("\"RemindMeLaterIntervalHours\": 72", stored);
             Assert.Equal(UpdateSchedulerCfg.RemindMeLaterInterval.ThreeDays, (UpdateSchedulerCfg.RemindMeLaterInterval)UpdateSchedulerCfg.RemindMeLaterIntervalHours);
             Assert.Equal(2, (int)UpdateSchedulerCfg.Boot.BootCounter);
@@ -40,7 +41,7 @@ namespace Torritix.Obviria.UpdateScheduler.Tests
             UpdateSchedulerCfg.IsFirstScanAfterOOBEPending = ConfigValue<bool>.Default;
 
             Assert.False(UpdateSchedulerCfg.IsFirstScanAfterOOBEPending);
-            Assert.DoesNotContain("IsFirstScanAfterOOBEPending", System.IO.File.ReadAllText(DataFile("settings.json")));
+            Assert.DoesNotContain("IsFirstScanAfterOOBEPending", File.ReadAllText(DataFile("settings.json")));
         }
     }
 }
